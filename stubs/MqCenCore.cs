@@ -81,7 +81,12 @@ namespace MqCenCore
 
         internal OdbcCommand Command(string sql, params object[] values)
         {
-            OdbcCommand command = new OdbcCommand(sql, DataStore(DatabaseStore.ffcSystemDB));
+            return Command(DataStore(DatabaseStore.ffcSystemDB), sql, values);
+        }
+
+        internal static OdbcCommand Command(OdbcConnection connection, string sql, params object[] values)
+        {
+            OdbcCommand command = new OdbcCommand(sql, connection);
             foreach (object value in values)
             {
                 command.Parameters.AddWithValue("p" + command.Parameters.Count, value);
@@ -231,9 +236,7 @@ namespace MqCenCore
     {
         public static long GetUserID(string userName, OdbcConnection store)
         {
-            OdbcCommand command = new OdbcCommand("SELECT nID FROM Users WHERE tName = ?", store);
-            command.Parameters.AddWithValue("p0", userName);
-            object userID = command.ExecuteScalar();
+            object userID = MqCensusSessionCore.Command(store, "SELECT nID FROM Users WHERE tName = ?", userName).ExecuteScalar();
             if (userID == null)
             {
                 throw new ArgumentException("Unknown user: " + userName);
