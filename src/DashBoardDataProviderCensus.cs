@@ -28,14 +28,28 @@ namespace MqDashBoard
             MqCenCore.MqQueryEngine QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
 
             //Get Total
-            int Total = (int)QueryEngine.GetQueryDataSet(TotalQueryID, iParams, MqCenCore.QueryStyle.Count).Tables[0].Rows[0][0];
-            SessionCore.CloseProject();
+            int Total;
+            try
+            {
+                Total = (int)QueryEngine.GetQueryDataSet(TotalQueryID, iParams, MqCenCore.QueryStyle.Count).Tables[0].Rows[0][0];
+            }
+            finally
+            {
+                SessionCore.CloseProject();
+            }
 
             //Get Subset
             SessionCore.OpenProject(SubsetProjectName);
             QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
-            int Subset = (int)QueryEngine.GetQueryDataSet(SubsetQueryID, iParams, MqCenCore.QueryStyle.Count).Tables[0].Rows[0][0];
-            SessionCore.CloseProject();
+            int Subset;
+            try
+            {
+                Subset = (int)QueryEngine.GetQueryDataSet(SubsetQueryID, iParams, MqCenCore.QueryStyle.Count).Tables[0].Rows[0][0];
+            }
+            finally
+            {
+                SessionCore.CloseProject();
+            }
 
 
             //Calculate the Percentage
@@ -67,9 +81,15 @@ namespace MqDashBoard
 
             int[] iParams = { GroupByFieldID };
             
-            DataSet QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Group);
-            
-            SessionCore.CloseProject();
+            DataSet QueryResults;
+            try
+            {
+                QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Group);
+            }
+            finally
+            {
+                SessionCore.CloseProject();
+            }
 
             XElement XMLList = DashBoardQueryHelper.GetXMLFromDataSet(QueryResults);
 
@@ -127,8 +147,14 @@ namespace MqDashBoard
             SessionCore.OpenProject(ProjectName);
             MqCenCore.MqQueryEngine QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
             DataSet QueryResults = new DataSet();
-            QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Normal);
-            SessionCore.CloseProject();
+            try
+            {
+                QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Normal);
+            }
+            finally
+            {
+                SessionCore.CloseProject();
+            }
 
             return DashBoardQueryHelper.GetXMLFromDataSet(QueryResults);
         }
@@ -142,8 +168,14 @@ namespace MqDashBoard
             SessionCore.OpenProject(ProjectName);
             MqCenCore.MqQueryEngine QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
             DataSet QueryResults = new DataSet();
-            QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Count);
-            SessionCore.CloseProject();
+            try
+            {
+                QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Count);
+            }
+            finally
+            {
+                SessionCore.CloseProject();
+            }
 
             return DashBoardQueryHelper.GetXMLFromDataSet(QueryResults);
         }
