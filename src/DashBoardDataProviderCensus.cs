@@ -107,7 +107,7 @@ namespace MqDashBoard
                     foreach (XElement Item in ItemsOrdered.Take(TopRecordsLimit))
                     {
                         XElement NewItem = new XElement("Item", new XElement("Value", (Int32)Item.Element("Value")),
-                                                                new XElement("Field", (String)Item.Element("Field").Value));
+                                                                new XElement("Field", Item.Element("Field").Value));
                         NewData.Add(NewItem);
                     }
 

@@ -204,7 +204,7 @@ namespace MqDashBoard
         {
 
             //Split the columns up
-            string[] arrColumns = (SettingsString).Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrColumns = SettingsString.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
             //for each column, split into widget ids
             int iColumnID;
             string sWidgetIDs;
