@@ -146,7 +146,7 @@ namespace MqDashBoard
             SessionCore.UseActiveSession();
             SessionCore.OpenProject(ProjectName);
             MqCenCore.MqQueryEngine QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
-            DataSet QueryResults = new DataSet();
+            DataSet QueryResults;
             try
             {
                 QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Normal);
@@ -167,7 +167,7 @@ namespace MqDashBoard
             SessionCore.UseActiveSession();
             SessionCore.OpenProject(ProjectName);
             MqCenCore.MqQueryEngine QueryEngine = new MqCenCore.MqQueryEngine(SessionCore, SessionCore.CurrentProject);
-            DataSet QueryResults = new DataSet();
+            DataSet QueryResults;
             try
             {
                 QueryResults = QueryEngine.GetQueryDataSet(QueryID, iParams, MqCenCore.QueryStyle.Count);

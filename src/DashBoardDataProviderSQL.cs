@@ -94,7 +94,6 @@ namespace MqDashBoard
             OleDbConnection SQLConnection = new OleDbConnection(ConnectionString);
             try
             {
-                OleDbDataAdapter Adapter = new OleDbDataAdapter(SQLQuery, SQLConnection);
                 SQLConnection.Open();
                 OleDbCommand Command = new OleDbCommand(SQLQuery, SQLConnection);
                 objResponse = Command.ExecuteScalar();

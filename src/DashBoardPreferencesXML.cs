@@ -21,8 +21,7 @@ namespace MqDashBoard
         /// <returns></returns>
         public XElement GetAvailableWidgets()
         {
-            XElement AvailableWidgets = XElement.Load(HttpContext.Current.Server.MapPath("VAMWidgets.xml"));
-            return AvailableWidgets;
+            return XElement.Load(HttpContext.Current.Server.MapPath("VAMWidgets.xml"));
         }
 
         /// <summary>
