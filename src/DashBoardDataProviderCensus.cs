@@ -188,9 +188,9 @@ namespace MqDashBoard
             {
                 MqCenCore.MqCensusSessionCore SessionCore = new MqCenCore.MqCensusSessionCore();
                 SessionCore.UseActiveSession();
-                int iViewid = Int32.Parse(ProjectName.Substring(6));
+                int iViewID = Int32.Parse(ProjectName.Substring(6));
                 MqCenCore.MqViewsManager objViewsManager = new MqCenCore.MqViewsManager(SessionCore);
-                return objViewsManager.GetProjectNameContainingView(iViewid);
+                return objViewsManager.GetProjectNameContainingView(iViewID);
             }
             else
             {

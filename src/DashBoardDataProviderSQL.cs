@@ -42,8 +42,8 @@ namespace MqDashBoard
             string ConnectionString = GetConnectionString(ProjectName);
             // The SQL text is taken from CustomQueries.xml by query ID, using the child element
             // named after the project's provider type.
-            string SqlQuerySql = GetCustomQuerySQL(ProjectName, QueryID);
-            DataSet dataSet = ExecuteQuery(ConnectionString, SqlQuerySql);
+            string SQLQuery = GetCustomQuerySQL(ProjectName, QueryID);
+            DataSet dataSet = ExecuteQuery(ConnectionString, SQLQuery);
             return DashBoardQueryHelper.GetXMLFromDataSet(dataSet);
         }
 

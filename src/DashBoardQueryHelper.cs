@@ -25,8 +25,8 @@ namespace MqDashBoard
                 }
                 if (Row.ItemArray.Count() == 1)
                 {
-                    XElement Itemnode = new XElement("Item", new XElement("Value", Row[0]));
-                    XMLData.Add(Itemnode);
+                    XElement XMLItem = new XElement("Item", new XElement("Value", Row[0]));
+                    XMLData.Add(XMLItem);
                 }
             }
 
